@@ -5,6 +5,7 @@ using iTextSharp.text.pdf;
 using System.IO;
 using iTextSharp.text;
 using System.Diagnostics;
+using System.util;
 
 namespace Plot_Merger
 {
@@ -48,7 +49,7 @@ namespace Plot_Merger
 
             // Runs only after the merge has closed the output file, so the viewer sees a complete
             // PDF.
-            Process.Start(outputpath);
+            if (Environment.OSVersion.Platform == PlatformID.Unix) Process.Start("xdg-open", "\"" + outputpath + "\""); else Process.Start(outputpath);
 
             //告诉主程序转换结束了
             FileStream fs2 = new FileStream(filepath, FileMode.Truncate, FileAccess.Write, FileShare.ReadWrite);
@@ -74,7 +75,7 @@ namespace Plot_Merger
             int rows = 0;
             
 
-            List<Dictionary<string, object>> toc = new List<Dictionary<string, object>>();
+            List<INullValueDictionary<string, object>> toc = new List<INullValueDictionary<string, object>>();
 
 
             for (int i = 0; i <= sourcePdfs.GetUpperBound(0); i++)
@@ -101,7 +102,7 @@ namespace Plot_Merger
                     pdfCopy.AddPage(page);
                     rows += 1;
                     //建目录
-                    var dictionary = new Dictionary<string, object>
+                    var dictionary = new NullValueDictionary<string, object>
                     {
                     { "Action", "GoTo" }, 
                     { "Title", names[i] }, 
@@ -129,7 +130,7 @@ namespace Plot_Merger
         {
             string version45 = "0";
 
-            using (Microsoft.Win32.RegistryKey ndpKey = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, "").OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
+            using (Microsoft.Win32.RegistryKey ndpKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
             {
                 foreach (string versionKeyName in ndpKey.GetSubKeyNames())
                 {

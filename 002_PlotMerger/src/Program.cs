@@ -52,7 +52,7 @@ namespace Plot_Merger
 	
 	 	// Only the first page of each drawing is taken, and bookmarks follow the list order.
 	 	MergePdfFiles(filename,jj,path);//合并文件
-		System.Diagnostics.Process.Start(path);//打开合并后的文件
+		if (Environment.OSVersion.Platform == PlatformID.Unix) System.Diagnostics.Process.Start("xdg-open", "\"" + path + "\""); else System.Diagnostics.Process.Start(path);//打开合并后的文件
 
 		//为下一次开启本程序 做准备  tm3文件内容改为 1
 		FileStream  stream1=new FileStream(tempdir,System.IO.FileMode.Truncate,FileAccess.Write,FileShare.ReadWrite);
@@ -109,7 +109,7 @@ namespace Plot_Merger
       string max_version = "0";
 
       //检索注册表
-      using (var ndpKey = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, "").OpenSubKey("SOFTWARE\\Microsoft\\NET Framework Setup\\NDP\\"))
+      using (var ndpKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\NET Framework Setup\\NDP\\"))
       {
         foreach (string versionKeyName in ndpKey.GetSubKeyNames())
         {
