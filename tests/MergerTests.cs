@@ -65,4 +65,15 @@ public class MergerTests : IDisposable
         Assert.False(File.Exists(output));
         Assert.Equal(output + "\ntwo\n" + Path.Combine(dir, "1.pdf") + "\na\n", JobFile(program));
     }
+
+    [Theory]
+    [InlineData("001")]
+    [InlineData("002")]
+    public void ACountOfZeroMakesNoOutputButSignalsTheHost(string program)
+    {
+        string output = Path.Combine(dir, "out.pdf");
+        Assert.Equal(0, Run(program, output, "0"));
+        Assert.False(File.Exists(output));
+        Assert.Equal("1 ", JobFile(program));
+    }
 }

@@ -48,8 +48,11 @@ namespace Plot_Merger
             MergePdfFiles(pdfs, names, outputpath);
 
             // Runs only after the merge has closed the output file, so the viewer sees a complete
-            // PDF.
-            if (Environment.OSVersion.Platform == PlatformID.Unix) Process.Start("xdg-open", "\"" + outputpath + "\""); else Process.Start(outputpath);
+            // PDF. A job with no entries has no output to open.
+            if (count > 0)
+            {
+                if (Environment.OSVersion.Platform == PlatformID.Unix) Process.Start("xdg-open", "\"" + outputpath + "\""); else Process.Start(outputpath);
+            }
 
             //告诉主程序转换结束了
             FileStream fs2 = new FileStream(filepath, FileMode.Truncate, FileAccess.Write, FileShare.ReadWrite);
@@ -117,12 +120,12 @@ namespace Plot_Merger
             }
 
             // Outlines are set after every page is added, since the bookmark page numbers must
-            // already exist.
+            // already exist. An empty list leaves pdfCopy null and no output file is created.
+            if (pdfCopy == null) return;
             pdfCopy.Outlines = toc;
 
             //打开pdf时显示书签列表
             pdfCopy.ViewerPreferences = 128; 
-            // An empty list leaves pdfCopy null and no output file is created.
             document.Close();
         }
 

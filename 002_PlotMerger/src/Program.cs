@@ -34,8 +34,8 @@ namespace Plot_Merger
 		FileStream stream = new FileStream(tempdir, System.IO.FileMode.Open, FileAccess.Read, FileShare.ReadWrite);//打开文件
 		StreamReader streamreader=new StreamReader(stream,Encoding.GetEncoding("gb2312"));
 		string path = streamreader.ReadLine();
- 		// Throws if the count line is missing or not an integer; a count of zero gives an output
- 		// with no pages.
+ 		// Throws if the count line is missing or not an integer; a count of zero gives no output
+ 		// and opens nothing.
  		int filenum = int.Parse(streamreader.ReadLine());
 	
 		string[] filename = new string[filenum];
@@ -52,7 +52,10 @@ namespace Plot_Merger
 	
 	 	// Only the first page of each drawing is taken, and bookmarks follow the list order.
 	 	MergePdfFiles(filename,jj,path);//合并文件
-		if (Environment.OSVersion.Platform == PlatformID.Unix) System.Diagnostics.Process.Start("xdg-open", "\"" + path + "\""); else System.Diagnostics.Process.Start(path);//打开合并后的文件
+		if (filenum > 0)
+		{
+		    if (Environment.OSVersion.Platform == PlatformID.Unix) System.Diagnostics.Process.Start("xdg-open", "\"" + path + "\""); else System.Diagnostics.Process.Start(path);//打开合并后的文件
+		}
 
 		//为下一次开启本程序 做准备  tm3文件内容改为 1
 		FileStream  stream1=new FileStream(tempdir,System.IO.FileMode.Truncate,FileAccess.Write,FileShare.ReadWrite);
@@ -99,8 +102,8 @@ namespace Plot_Merger
       inputDocument.Close();
 
     }
-    // Save the document...
-    outputDocument.Save(outputPdf);
+    // Save the document, unless it has no pages, which cannot be saved
+    if (outputDocument.PageCount > 0) outputDocument.Save(outputPdf);
     outputDocument.Close();
     }
 
