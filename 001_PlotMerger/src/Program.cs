@@ -125,7 +125,7 @@ namespace Plot_Merger
             pdfCopy.Outlines = toc;
 
             //打开pdf时显示书签列表
-            pdfCopy.ViewerPreferences = 128; 
+            pdfCopy.ViewerPreferences = PdfWriter.PageModeUseOutlines;
             document.Close();
         }
 
