@@ -75,7 +75,7 @@ namespace Plot_Merger
 
             // Running page number across all merged files, so each bookmark points at its page in
             // the output, e.g. files of 2 and 3 pages give bookmarks 1..5.
-            int rows = 0;
+            int pageNumber = 0;
             
 
             List<INullValueDictionary<string, object>> toc = new List<INullValueDictionary<string, object>>();
@@ -103,13 +103,13 @@ namespace Plot_Merger
                 {
                     page = pdfCopy.GetImportedPage(reader, p);
                     pdfCopy.AddPage(page);
-                    rows += 1;
+                    pageNumber += 1;
                     //建目录
                     var dictionary = new NullValueDictionary<string, object>
                     {
                     { "Action", "GoTo" }, 
                     { "Title", names[i] }, 
-                    { "Page", rows + " Fit" }
+                    { "Page", pageNumber + " Fit" }
                     //左边的数字是页数，Fit为整页显示
                     };
                     toc.Add(dictionary);
@@ -131,7 +131,7 @@ namespace Plot_Merger
 
         private static bool GetDotNetVersion(string version)
         {
-            string version45 = "0";
+            string maxVersion = "0";
 
             using (Microsoft.Win32.RegistryKey ndpKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
             {
@@ -144,8 +144,8 @@ namespace Plot_Merger
                         string name = (string)versionKey.GetValue("Version", "");
 
                         // Versions are compared as strings, so "10" sorts below "3.5".
-                        if (string.Compare(name, version45) > 0)
-                            version45 = name;
+                        if (string.Compare(name, maxVersion) > 0)
+                            maxVersion = name;
 
                         // A key with its own Version value is not searched further; otherwise its
                         // subkeys are checked.
@@ -155,8 +155,8 @@ namespace Plot_Merger
                         foreach (string subKeyName in versionKey.GetSubKeyNames())
                         {
                             name = (string)versionKey.OpenSubKey(subKeyName).GetValue("Version", "");
-                            if (string.Compare(name, version45) > 0)
-                                version45 = name;
+                            if (string.Compare(name, maxVersion) > 0)
+                                maxVersion = name;
                                                         
                         }
                     }
@@ -164,7 +164,7 @@ namespace Plot_Merger
             }
             
             //判断是否在此版本之上
-            if (string.Compare(version45, version) <= 0)
+            if (string.Compare(maxVersion, version) <= 0)
             {
                 return false;
             }
