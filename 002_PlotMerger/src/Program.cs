@@ -30,8 +30,8 @@ namespace Plot_Merger
 
 		// The job file holds the output path, a page count, then a drawing path and a bookmark
 		// label line for each drawing, read in GB2312.
-		string tempdir=Environment.GetEnvironmentVariable("APPDATA")+@"\MSteel\plot3.tm";
-		FileStream stream = new FileStream(tempdir, System.IO.FileMode.Open, FileAccess.Read, FileShare.ReadWrite);//打开文件
+		string filepath=Environment.GetEnvironmentVariable("APPDATA")+@"\MSteel\plot3.tm";
+		FileStream stream = new FileStream(filepath, System.IO.FileMode.Open, FileAccess.Read, FileShare.ReadWrite);//打开文件
 		StreamReader streamreader=new StreamReader(stream,Encoding.GetEncoding("gb2312"));
 		string path = streamreader.ReadLine();
  		// Throws if the count line is missing or not an integer; a count of zero gives no output
@@ -39,26 +39,26 @@ namespace Plot_Merger
  		int filenum = int.Parse(streamreader.ReadLine());
 	
 		string[] filename = new string[filenum];
-		string[] jj=new string[filenum];
+		string[] names=new string[filenum];
       //获得打印 图纸 及 标注
 		for (int j=0;j<filenum;j++)
 		{
 		    filename[j]= streamreader.ReadLine();
-		    jj[j]= streamreader.ReadLine();
+		    names[j]= streamreader.ReadLine();
 		}
 		streamreader.Close();
 		stream.Close();
 		
 	
 	 	// Only the first page of each drawing is taken, and bookmarks follow the list order.
-	 	MergePdfFiles(filename,jj,path);//合并文件
+	 	MergePdfFiles(filename,names,path);//合并文件
 		if (filenum > 0)
 		{
 		    if (Environment.OSVersion.Platform == PlatformID.Unix) System.Diagnostics.Process.Start("xdg-open", "\"" + path + "\""); else System.Diagnostics.Process.Start(path);//打开合并后的文件
 		}
 
 		//为下一次开启本程序 做准备  tm3文件内容改为 1
-		FileStream  stream1=new FileStream(tempdir,System.IO.FileMode.Truncate,FileAccess.Write,FileShare.ReadWrite);
+		FileStream  stream1=new FileStream(filepath,System.IO.FileMode.Truncate,FileAccess.Write,FileShare.ReadWrite);
 		StreamWriter streamwriter1=new StreamWriter(stream1);
 		streamwriter1.Write("1 ");
 		streamwriter1.Flush();
@@ -91,13 +91,13 @@ namespace Plot_Merger
       PdfDocument inputDocument = PdfReader.Open(sourcePdfs[idx], PdfDocumentOpenMode.Import);
 
       // Get the first page
-      PdfPage tempPdf = inputDocument.Pages[0];
+      PdfPage firstPage = inputDocument.Pages[0];
 
       // Add the first page to the output document.
-      PdfPage tempdoc = outputDocument.AddPage(tempPdf);
+      PdfPage addedPage = outputDocument.AddPage(firstPage);
 
       // Add bookmark to the outline
-      outputDocument.Outlines.Add(names[idx], tempdoc, true, PdfOutlineStyle.Regular, XColors.Black);
+      outputDocument.Outlines.Add(names[idx], addedPage, true, PdfOutlineStyle.Regular, XColors.Black);
       // Each source is closed after its page is copied, so only one input is open at a time.
       inputDocument.Close();
 
